@@ -8,7 +8,6 @@ using DrariLin.Core.Data.Entities.Chat;
 using DrariLin.Core.Data.Entities.Identity;
 using DrariLin.Core.Data.Repositories;
 using DrariLin.Core.Util;
-using DrariLin.Core.Util.BaseClass.BaseReturn;
 using NHibernate;
 using NHibernate.Criterion;
 using NHibernate.SqlCommand;
