@@ -281,15 +281,14 @@ namespace DrariLin.Core.DataHelper
                         destination_connection2.Close();
                         break;
 
-                    // The OLE DB command text is sent unchanged, with no "@" rewriting. The
-                    // affected-row count from this branch is not assigned to count.
+                    // The OLE DB command text is sent unchanged, with no "@" rewriting.
                     case "ace":
 
                         OleDbConnection oledb = new OleDbConnection(ConnectionString);
                         oledb.Open();
                         OleDbCommand cmd = oledb.CreateCommand();
                         cmd.CommandText = strSQL;
-                        cmd.ExecuteNonQuery();
+                        count = cmd.ExecuteNonQuery();
                         oledb.Close();
                         break;
                 }
@@ -925,9 +924,7 @@ namespace DrariLin.Core.DataHelper
                     destination_command.Parameters.Add(new SqlParameter(data_param.ParameterName, data_param.Value));
                 }
 
-                // This call passes no CommandBehavior, so closing the returned reader does not
-                // close the connection.
-                my_SqlDataReader = destination_command.ExecuteReader();
+                my_SqlDataReader = destination_command.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch (Exception ex)
             {
