@@ -25,7 +25,9 @@ CREATE TABLE Catagories (
     Language NVARCHAR(10) NULL,
     ParentId INT NULL,
     IsDisplay BIT NULL,
-    Image NVARCHAR(1024) NULL);
+    Image NVARCHAR(1024) NULL,
+    BackGroundImage NVARCHAR(1024) NULL,
+    Description NVARCHAR(2000) NULL);
 CREATE TABLE ChatMessage (
     Id INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
     FromUser NVARCHAR(255) NULL,

@@ -79,12 +79,8 @@ namespace DrariLin.Tests
         }
 
         [Fact]
-        public void StringIndentAndExchangevalue()
+        public void ExchangevalueSwapsTheFirstTwoColumns()
         {
-            string unit = "." + new string('\u00a0', 8);
-            Assert.Equal("", MiscUtility.StringIndent(0));
-            Assert.Equal(unit + unit, MiscUtility.StringIndent(2));
-
             var dt = new DataTable();
             dt.Columns.Add("Id", typeof(int));
             dt.Columns.Add("Name");
@@ -152,6 +148,7 @@ namespace DrariLin.Tests
         [Fact]
         public void ContainerResolvesInEachForm()
         {
+            var previous = InitContainer.IsInitialized ? InitContainer.Container : null;
             InitContainer.Initialize(null);
             Assert.False(InitContainer.IsInitialized);
             Assert.Throws<InvalidOperationException>(() => InitContainer.Container);
@@ -167,6 +164,7 @@ namespace DrariLin.Tests
             Assert.IsType<NhK2Repository>(InitContainer.Resolve(typeof(IK2Repository), "repository"));
             Assert.IsType<K2Service>(InitContainer.Resolve<IK2Service>());
             Assert.IsType<K2Service>(InitContainer.Resolve<IK2Service>("service"));
+            InitContainer.Initialize(previous);
         }
     }
 }

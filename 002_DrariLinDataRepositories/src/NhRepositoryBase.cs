@@ -384,9 +384,9 @@ namespace DrariLin.Data.Repositories
 
         public void ExecuteNonQuery(string sql)
         {
-            using (var session = Session.Connection)
+            using (var command = Session.Connection.CreateCommand())
             {
-                var command = session.CreateCommand();
+                Session.GetCurrentTransaction()?.Enlist(command);
                 command.CommandText = sql;
                 command.ExecuteNonQuery();
             }

@@ -31,6 +31,7 @@ namespace SqlServerStandIn
             Rewrite(@"\bINT\s+IDENTITY\s*(?:\(\s*\d+\s*,\s*\d+\s*\))?(?:\s+NOT\s+NULL)?\s+PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT"),
             Rewrite(@"\(\s*max\s*\)", ""),
             Rewrite(@"\bISNULL\s*\(", "IFNULL("),
+            Rewrite(@"\bRIGHT\s*\(", "TSQL_RIGHT("),
             Rewrite(@"\bOFFSET\s+(\S+)\s+ROWS?\s+FETCH\s+(?:FIRST|NEXT)\s+(\S+)\s+ROWS?\s+ONLY", "LIMIT $2 OFFSET $1"),
             Rewrite(@"\bOFFSET\s+(\S+)\s+ROWS?\b", "LIMIT -1 OFFSET $1")
         };
@@ -387,8 +388,8 @@ namespace SqlServerStandIn
         }
     }
 
-    /// <summary>T-SQL's RIGHT: the last n characters of a text.</summary>
-    [SqliteFunction(Name = "RIGHT", Arguments = 2, FuncType = FunctionType.Scalar)]
+    /// <summary>T-SQL's RIGHT: the last n characters of a text (RIGHT is a keyword of SQLite's joins).</summary>
+    [SqliteFunction(Name = "TSQL_RIGHT", Arguments = 2, FuncType = FunctionType.Scalar)]
     internal class RightFunction : SqliteFunction
     {
         public override object Invoke(object[] args)

@@ -41,8 +41,8 @@ namespace DrariLin.Core.Data.Entities
         [NotMapped]
         public virtual List<Catagorie> ChildCatagories { get; set; }
         /// <summary>
-        /// Only the properties listed here are persisted; Description, BackGroundImage, NameTree
-        /// and the parent and child links are neither loaded nor saved by this map.
+        /// Only the properties listed here are persisted; NameTree and the parent and child links
+        /// are neither loaded nor saved by this map.
         /// </summary>
         public class Map : ClassMap<Catagorie>
         {
@@ -58,6 +58,8 @@ namespace DrariLin.Core.Data.Entities
                 Map(x => x.ParentId).Nullable();
                 Map(x => x.IsDisplay).Nullable();
                 Map(x => x.Image).Nullable();
+                Map(x => x.BackGroundImage).Nullable();
+                Map(x => x.Description).Nullable();
             }
         }
     }
