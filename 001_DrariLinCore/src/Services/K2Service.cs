@@ -177,10 +177,10 @@ namespace DrariLin.Core.Services
             }
             if (!string.IsNullOrWhiteSpace(thongTinKhac))
             {
-                // Both conditions are ANDed, so thongTinKhac must appear in Tomtat and also in
-                // Nghenghiep.
-                query.WhereRestrictionOn(x => x.Tomtat).IsLike("%" + thongTinKhac + "%");
-                query.WhereRestrictionOn(x => x.Nghenghiep).IsLike("%" + thongTinKhac + "%");
+                // thongTinKhac may appear in either Tomtat or Nghenghiep.
+                query.Where(Restrictions.Or(
+                    Restrictions.On<Giaphathanhvien>(x => x.Tomtat).IsLike("%" + thongTinKhac + "%"),
+                    Restrictions.On<Giaphathanhvien>(x => x.Nghenghiep).IsLike("%" + thongTinKhac + "%")));
             }
             // A null or false thamkhao hides reference members. A null ThanhVienThamKhao counts as
             // not a reference member.
@@ -306,9 +306,8 @@ namespace DrariLin.Core.Services
         }
 
         /// <summary>
-        /// Same counts as GetThongKeTong, but only for TinhTrang.Id 2. The total always leaves out
-        /// reference members, whatever thamkhao holds, while the gender counts do so only when
-        /// thamkhao is null.
+        /// Same counts as GetThongKeTong, but only for TinhTrang.Id 2. The total and the gender
+        /// counts leave out reference members only when thamkhao is null.
         /// </summary>
         [UnitOfWork]
         public void GetThongKeTongMat(string doithu, out int slt, out int slnam, out int slnu, bool? thamkhao)
@@ -318,8 +317,7 @@ namespace DrariLin.Core.Services
             {
                 dt = Convert.ToInt32(doithu);
             }
-            ICriterion rest = Restrictions.Not(Restrictions.Eq("ThanhVienThamKhao", true));
-            rest = Restrictions.And(rest, Restrictions.Eq("TinhTrang.Id", 2));
+            ICriterion rest = Restrictions.Eq("TinhTrang.Id", 2);
             if (!thamkhao.HasValue)
             {
                 rest = Restrictions.And(rest, Restrictions.Not(Restrictions.Eq("ThanhVienThamKhao", true)));
