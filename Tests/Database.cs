@@ -22,6 +22,7 @@ namespace DrariLin.Tests
             var builder = new SqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["K2ConnectString"].ConnectionString);
             string file = Path.Combine(Path.GetTempPath(), "drarilin-tests-" + Guid.NewGuid() + ".db");
             new TdsServer(file, int.Parse(builder.DataSource.Split(',')[1])).Start();
+            AppDomain.CurrentDomain.DomainUnload += (sender, e) => File.Delete(file);
             Program.ApplySchemaIfNew();
             Program.InitializeContainer(Program.BuildSessionFactory());
             Family = Program.SaveFamily();

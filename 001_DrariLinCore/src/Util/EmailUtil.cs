@@ -38,6 +38,7 @@ namespace DrariLin.Core.Util
                     message.Bcc.Add(new MailAddress(add));
                 }
             }
+            new SmtpClient().Send(message);
         }
 
         public static MailMessage CreateMessage(string templatePath, Dictionary<string, string> subjectParams, Dictionary<string, string> bodyParams)
