@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using DrariLin.Core.Data.Entities;
-using DrariLin.Core.Services;
 using DrariLin.Example;
 using Xunit;
 
@@ -23,11 +22,6 @@ namespace DrariLin.Tests
             _duc = Database.Family[4];
         }
 
-        private static T Run<T>(System.Func<IK2Service, T> work)
-        {
-            return Program.InUnitOfWork(work);
-        }
-
         private static string[] Names(IEnumerable<Giaphathanhvien> members)
         {
             return members.Select(m => m.Hoten).ToArray();
@@ -35,20 +29,20 @@ namespace DrariLin.Tests
 
         private static string[] Search(string name, string gioitinh = "", string tinhtrang = "", string diachi = "", string other = "", bool? thamkhao = null)
         {
-            return Names(Run(s => s.SearchGiaPhaThanhVienDoiThu(name, gioitinh, tinhtrang, diachi, other, thamkhao)));
+            return Names(Program.InUnitOfWork(s => s.SearchGiaPhaThanhVienDoiThu(name, gioitinh, tinhtrang, diachi, other, thamkhao)));
         }
 
         [Fact]
         public void MemberIsLoadedWithLookupsParentAndChildren()
         {
-            var binh = Run(s => s.GetThanhVien(_binh.Id));
+            var binh = Program.InUnitOfWork(s => s.GetThanhVien(_binh.Id));
             Assert.Equal("Nam", binh.GioiTinh.Gioitinh);
             Assert.Equal("Đã mất", binh.TinhTrang.Tinhtrang);
             Assert.Equal("Con", binh.VaiTro.Vaitro);
             Assert.Equal(_an.Hoten, binh.Parent.Hoten);
             Assert.Equal(0, binh.Parent.XepThu);
             Assert.Equal(new[] { _duc.Hoten }, Names(binh.GiaPhaCon));
-            Assert.Null(Run(s => s.GetThanhVien(-1)));
+            Assert.Null(Program.InUnitOfWork(s => s.GetThanhVien(-1)));
         }
 
         [Fact]
@@ -71,27 +65,27 @@ namespace DrariLin.Tests
             Assert.Equal(new[] { _cuc.Hoten }, Search("Thị", thamkhao: false));
             Assert.Equal(new[] { _cuc.Hoten, _dung.Hoten }, Search("Thị", thamkhao: true));
 
-            Assert.Equal(new[] { _an.Hoten }, Names(Run(s => s.GetGiaPhaThanhVienDoiThu(null, null))));
-            Assert.Equal(new[] { _binh.Hoten, _cuc.Hoten }, Names(Run(s => s.GetGiaPhaThanhVienDoiThu(2, false)).OrderBy(m => m.Tentu)));
-            Assert.Equal(new[] { _binh.Hoten, _cuc.Hoten, _dung.Hoten }, Names(Run(s => s.GetGiaPhaThanhVienDoiThu(2, true)).OrderBy(m => m.Tentu)));
+            Assert.Equal(new[] { _an.Hoten }, Names(Program.InUnitOfWork(s => s.GetGiaPhaThanhVienDoiThu(null, null))));
+            Assert.Equal(new[] { _binh.Hoten, _cuc.Hoten }, Names(Program.InUnitOfWork(s => s.GetGiaPhaThanhVienDoiThu(2, false)).OrderBy(m => m.Tentu)));
+            Assert.Equal(new[] { _binh.Hoten, _cuc.Hoten, _dung.Hoten }, Names(Program.InUnitOfWork(s => s.GetGiaPhaThanhVienDoiThu(2, true)).OrderBy(m => m.Tentu)));
         }
 
         [Fact]
         public void GenerationsAndNeighbours()
         {
-            Assert.Equal(new[] { 1, 2, 3 }, Run(s => s.GetDoiThu()).OrderBy(d => d));
-            Assert.Equal(3, Run(s => s.GetSoNguoiByDoiThu(2)));
-            Assert.Equal(0, Run(s => s.GetSoNguoiByDoiThu(4)));
-            Assert.Equal(_binh.Hoten, Run(s => s.GetThanhVienAnh(_cuc)).Hoten);
-            Assert.Null(Run(s => s.GetThanhVienAnh(_binh)));
-            Assert.Equal(new[] { _cuc.Hoten, _dung.Hoten }, Names(Run(s => s.GetListThanhVienEm(_binh)).Cast<Giaphathanhvien>()));
-            Assert.Empty(Run(s => s.GetListThanhVienEm(_dung)));
+            Assert.Equal(new[] { 1, 2, 3 }, Program.InUnitOfWork(s => s.GetDoiThu()).OrderBy(d => d));
+            Assert.Equal(3, Program.InUnitOfWork(s => s.GetSoNguoiByDoiThu(2)));
+            Assert.Equal(0, Program.InUnitOfWork(s => s.GetSoNguoiByDoiThu(4)));
+            Assert.Equal(_binh.Hoten, Program.InUnitOfWork(s => s.GetThanhVienAnh(_cuc)).Hoten);
+            Assert.Null(Program.InUnitOfWork(s => s.GetThanhVienAnh(_binh)));
+            Assert.Equal(new[] { _cuc.Hoten, _dung.Hoten }, Names(Program.InUnitOfWork(s => s.GetListThanhVienEm(_binh)).Cast<Giaphathanhvien>()));
+            Assert.Empty(Program.InUnitOfWork(s => s.GetListThanhVienEm(_dung)));
         }
 
         [Fact]
         public void TotalsFollowTheReferenceFlagAndGeneration()
         {
-            var counts = Run(s =>
+            var counts = Program.InUnitOfWork(s =>
             {
                 var all = new List<int>();
                 foreach (var thamkhao in new bool?[] { null, false, true })
@@ -121,7 +115,7 @@ namespace DrariLin.Tests
         [Fact]
         public void GenerationCountsWithAndWithoutAMember()
         {
-            var counts = Run(s =>
+            var counts = Program.InUnitOfWork(s =>
             {
                 int tong, tongmat, nam, nu, tong2, tongmat2, nam2, nu2;
                 s.GetThongKeDoiThu(2, out tong, out tongmat, out nam, out nu);
@@ -134,7 +128,7 @@ namespace DrariLin.Tests
         [Fact]
         public void TreeProceduresGiveDescendantsInTreeOrder()
         {
-            var tree = Run(s => s.GetCayGiaPhaById(_an.Id)).Cast<Giaphathanhvien>().ToList();
+            var tree = Program.InUnitOfWork(s => s.GetCayGiaPhaById(_an.Id)).Cast<Giaphathanhvien>().ToList();
             Assert.Equal(new[] { _an.Hoten, _binh.Hoten, _duc.Hoten, _cuc.Hoten, _dung.Hoten }, Names(tree));
             var duc = tree[2];
             Assert.Equal("Nguyễn Văn An / Nguyễn Văn Bình / Nguyễn Văn Đức", duc.NameTree);
@@ -142,9 +136,9 @@ namespace DrariLin.Tests
             Assert.True(tree[4].ThanhVienThamKhao);
             Assert.Null(tree[0].ParentId);
 
-            Assert.Equal(new[] { _binh.Hoten, _duc.Hoten }, Names(Run(s => s.GetCayGiaPhaById(_binh.Id)).Cast<Giaphathanhvien>()));
-            Assert.Empty(Run(s => s.GetCayGiaPhaById(-1)));
-            Assert.Equal(new[] { _an.Hoten, _cuc.Hoten }, Names(Run(s => s.GetCayGiaPhaByIds(_cuc.Id + ", " + _an.Id))));
+            Assert.Equal(new[] { _binh.Hoten, _duc.Hoten }, Names(Program.InUnitOfWork(s => s.GetCayGiaPhaById(_binh.Id)).Cast<Giaphathanhvien>()));
+            Assert.Empty(Program.InUnitOfWork(s => s.GetCayGiaPhaById(-1)));
+            Assert.Equal(new[] { _an.Hoten, _cuc.Hoten }, Names(Program.InUnitOfWork(s => s.GetCayGiaPhaByIds(_cuc.Id + ", " + _an.Id))));
         }
     }
 }

@@ -4,6 +4,7 @@ using DrariLin.Core.Data.Entities;
 using DrariLin.Core.Data.Entities.Chat;
 using DrariLin.Core.Data.Entities.Identity;
 using DrariLin.Core.Util;
+using DrariLin.Example;
 using Xunit;
 
 namespace DrariLin.Tests
@@ -71,11 +72,11 @@ namespace DrariLin.Tests
                     s.SaveOrUpdate(o);
                 }
             });
-            Assert.Equal(later.Id, Program(s => s.GetArticleByAlias("hop-ho")).Id);
-            Assert.Null(Program(s => s.GetArticleByAlias("none")));
-            Assert.Equal(new[] { "hop-ho", "gio-to" }, Program(s => s.GetArticle("vi", "news")).Select(a => a.Alias));
-            Assert.Equal(new[] { "hop-ho", "lich-su", "gio-to" }, Program(s => s.GetAllArticle("vi")).Select(a => a.Alias));
-            Assert.Equal("about", Program(s => s.GetArticleById(history.Id)).ArticleCategory.Code);
+            Assert.Equal(later.Id, Program.InUnitOfWork(s => s.GetArticleByAlias("hop-ho")).Id);
+            Assert.Null(Program.InUnitOfWork(s => s.GetArticleByAlias("none")));
+            Assert.Equal(new[] { "hop-ho", "gio-to" }, Program.InUnitOfWork(s => s.GetArticle("vi", "news")).Select(a => a.Alias));
+            Assert.Equal(new[] { "hop-ho", "lich-su", "gio-to" }, Program.InUnitOfWork(s => s.GetAllArticle("vi")).Select(a => a.Alias));
+            Assert.Equal("about", Program.InUnitOfWork(s => s.GetArticleById(history.Id)).ArticleCategory.Code);
         }
 
         [Fact]
@@ -98,12 +99,12 @@ namespace DrariLin.Tests
                 }
             });
             Func<System.Collections.Generic.IEnumerable<ChatMessage>, int[]> ids = list => list.Select(m => m.Id).ToArray();
-            Assert.Equal(ids(new[] { m4, m2, m1 }), ids(Program(s => s.GetPrivateMessage("u1", "u1", 10))));
-            Assert.Equal(ids(new[] { m4, m2 }), ids(Program(s => s.GetPrivateMessage("u1", "u1", 2))));
-            Assert.Equal(ids(new[] { m2 }), ids(Program(s => s.GetPrivateMessage("u1", "u1", 1, 1))));
-            Assert.Equal(ids(new[] { m1 }), ids(Program(s => s.GetMessageForSendEmail("u1"))));
+            Assert.Equal(ids(new[] { m4, m2, m1 }), ids(Program.InUnitOfWork(s => s.GetPrivateMessage("u1", "u1", 10))));
+            Assert.Equal(ids(new[] { m4, m2 }), ids(Program.InUnitOfWork(s => s.GetPrivateMessage("u1", "u1", 2))));
+            Assert.Equal(ids(new[] { m2 }), ids(Program.InUnitOfWork(s => s.GetPrivateMessage("u1", "u1", 1, 1))));
+            Assert.Equal(ids(new[] { m1 }), ids(Program.InUnitOfWork(s => s.GetMessageForSendEmail("u1"))));
 
-            var chats = Program(s => s.GetChatList());
+            var chats = Program.InUnitOfWork(s => s.GetChatList());
             Assert.Equal(ids(new[] { m3, m4 }), ids(chats));
             Assert.Equal(new[] { "u2", "u1" }, chats.Select(m => m.FromUser));
         }
@@ -113,10 +114,10 @@ namespace DrariLin.Tests
         {
             Database.Run(s => s.SaveOrUpdateConfigParam(new ConfigParam { ConfigKey = ConfigParam.EMAIL_CC, ConfigValue = "a@example.org" }));
             Database.Run(s => s.SaveOrUpdateConfigParam(new ConfigParam { ConfigKey = ConfigParam.EMAIL_CC, ConfigValue = "b@example.org" }));
-            var stored = Program(s => s.GetConfigParam(ConfigParam.EMAIL_CC));
+            var stored = Program.InUnitOfWork(s => s.GetConfigParam(ConfigParam.EMAIL_CC));
             Assert.Equal("b@example.org", stored.ConfigValue);
-            Assert.Single(Program(s => s.GetAll<ConfigParam>()), c => c.ConfigKey == ConfigParam.EMAIL_CC);
-            var missing = Program(s => s.GetConfigParam("none"));
+            Assert.Single(Program.InUnitOfWork(s => s.GetAll<ConfigParam>()), c => c.ConfigKey == ConfigParam.EMAIL_CC);
+            var missing = Program.InUnitOfWork(s => s.GetConfigParam("none"));
             Assert.Equal(0, missing.Id);
             Assert.Null(missing.ConfigValue);
         }
@@ -132,14 +133,9 @@ namespace DrariLin.Tests
                 s.SaveOrUpdate(new ThanhVienBenNgoai { Hoten = "Lý Thị Dâu", HotenAlias = "Ly Thi Dau", ThuocThanhVien = an, IdVaiTro = 2 });
                 s.SaveOrUpdate(new ThanhVienBenNgoai { Hoten = "Hồ Văn Rể", HotenAlias = "Ho Van Re", ThuocThanhVien = binh, IdVaiTro = 1 });
             });
-            Assert.Equal(new[] { "Phạm Văn Rể", "Lý Thị Dâu" }, Program(s => s.GetThanhVienNgoai(an)).Select(t => t.Hoten));
-            Assert.Equal(new[] { "Phạm Văn Rể", "Hồ Văn Rể" }, Program(s => s.SearchThanhVienNgoai("Van Re")).Select(t => t.Hoten));
-            Assert.Equal(3, Program(s => s.SearchThanhVienNgoai(" ")).Count);
-        }
-
-        private static T Program<T>(Func<DrariLin.Core.Services.IK2Service, T> work)
-        {
-            return DrariLin.Example.Program.InUnitOfWork(work);
+            Assert.Equal(new[] { "Phạm Văn Rể", "Lý Thị Dâu" }, Program.InUnitOfWork(s => s.GetThanhVienNgoai(an)).Select(t => t.Hoten));
+            Assert.Equal(new[] { "Phạm Văn Rể", "Hồ Văn Rể" }, Program.InUnitOfWork(s => s.SearchThanhVienNgoai("Van Re")).Select(t => t.Hoten));
+            Assert.Equal(3, Program.InUnitOfWork(s => s.SearchThanhVienNgoai(" ")).Count);
         }
     }
 }
