@@ -86,19 +86,10 @@ namespace SqlServerStandIn
             _connection.Dispose();
         }
 
-        /// <summary>Runs a batch and ends the reply; an error ends it with an ERROR token.</summary>
+        /// <summary>Runs a batch and ends the reply.</summary>
         public bool RunBatch(string sql, IDictionary<string, object> parameters, TdsWriter reply)
         {
-            try
-            {
-                RunStatements(sql, parameters ?? new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), reply);
-                reply.Done(0, 0, 0);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                return Fail(ex, reply);
-            }
+            return Answer(() => RunStatements(sql, parameters ?? new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), reply), reply);
         }
 
         /// <summary>sp_executesql runs its statement with the parameters after the declaration list;
@@ -111,28 +102,27 @@ namespace SqlServerStandIn
             {
                 named[parameter.Key.StartsWith("@") ? parameter.Key : "@" + parameter.Key] = parameter.Value;
             }
-            if (executeSql)
-            {
-                return RunBatch((string)parameters[0].Value, named, reply);
-            }
+            return executeSql
+                ? RunBatch((string)parameters[0].Value, named, reply)
+                : Answer(() => RunProcedure(procedure, new List<object>(), named, reply), reply);
+        }
+
+        /// <summary>Runs the work and ends the reply; an error ends it with an ERROR token, whose text
+        /// is the message's last line (SQLite's messages start with a line of their own).</summary>
+        private static bool Answer(Action work, TdsWriter reply)
+        {
             try
             {
-                RunProcedure(procedure, new List<object>(), named, reply);
+                work();
                 reply.Done(0, 0, 0);
                 return true;
             }
             catch (Exception ex)
             {
-                return Fail(ex, reply);
+                reply.Error(ex.Message.Split('\n').Last().Trim());
+                reply.Done(0x02, 0, 0);
+                return false;
             }
-        }
-
-        /// <summary>Ends the reply with the error; SQLite's messages start with a line of their own.</summary>
-        private static bool Fail(Exception ex, TdsWriter reply)
-        {
-            reply.Error(ex.Message.Split('\n').Last().Trim());
-            reply.Done(0x02, 0, 0);
-            return false;
         }
 
         private void RunStatements(string sql, IDictionary<string, object> parameters, TdsWriter reply)

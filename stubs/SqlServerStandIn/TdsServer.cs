@@ -212,14 +212,7 @@ namespace SqlServerStandIn
         {
             _packetSize = Math.Max(512, Math.Min(32767, BitConverter.ToInt32(login, 8)));
             reply.EnvChange(4, _packetSize.ToString(), _packetSize.ToString());
-            // The collation of SQL_Latin1_General_CP1_CI_AS, as the client's default.
-            byte[] collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
-            reply.Byte(0xE3);
-            reply.UShort(3 + collation.Length);
-            reply.Byte(7);
-            reply.Byte((byte)collation.Length);
-            reply.Bytes(collation);
-            reply.Byte(0);
+            reply.EnvChange(7, TdsWriter.Collation, new byte[0]);
             // LOGINACK: SQL interface, TDS 7.4, program name and version.
             const string program = "SQL Server stand-in";
             reply.Byte(0xAD);

@@ -20,6 +20,8 @@ namespace SqlServerStandIn
 
     internal class TdsWriter
     {
+        /// <summary>SQL_Latin1_General_CP1_CI_AS: the client's default and that of every text column.</summary>
+        public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
         private static readonly DateTime SqlEpoch = new DateTime(1900, 1, 1);
         private readonly MemoryStream _buffer = new MemoryStream();
         private readonly BinaryWriter _writer;
@@ -105,7 +107,7 @@ namespace SqlServerStandIn
                     case ColumnType.Bit: Byte(0x68); Byte(1); break;
                     case ColumnType.Float: Byte(0x6D); Byte(8); break;
                     case ColumnType.DateTime: Byte(0x6F); Byte(8); break;
-                    case ColumnType.NVarChar: Byte(0xE7); UShort(0xFFFF); Bytes(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 }); break;
+                    case ColumnType.NVarChar: Byte(0xE7); UShort(0xFFFF); Bytes(Collation); break;
                     case ColumnType.VarBinary: Byte(0xA5); UShort(0xFFFF); break;
                 }
                 BVarChar(names[i]);
