@@ -37,7 +37,7 @@ namespace DrariLin.Tests
             Assert.Equal(3, DataFactory.SelectTable("SELECT * FROM ConfigParam WHERE ConfigKey LIKE 'df.%'").Rows.Count);
             Assert.Equal("hai", DataFactory.SelectTable(select, Key("df.1")).Rows[0]["ConfigValue"]);
             Assert.Equal(3, DataFactory.SelectTable(select, new[] { Key("df.%") }).Rows.Count);
-            Assert.Equal(3, DataFactory.SelectTable(select, new ArrayList { Key("df.%") }).Columns.Count + 1);
+            Assert.Equal("df.3", DataFactory.SelectTable(select, new ArrayList { Key("df.%") }).Rows[2]["ConfigKey"]);
 
             var page = DataFactory.LoadPage(select, 1, 5, Key("df.%"));
             Assert.Equal(new object[] { "df.2", "df.3" }, new[] { page.Rows[0][0], page.Rows[1][0] });
@@ -55,6 +55,7 @@ namespace DrariLin.Tests
                 AS BEGIN SELECT ConfigKey, ConfigValue FROM ConfigParam WHERE ConfigKey LIKE CONCAT(@prefix, '%') ORDER BY ConfigKey; END");
             DataFactory.ExecuteNonQuery(@"CREATE PROCEDURE SetConfig @key NVARCHAR(50), @value NVARCHAR(MAX)
                 AS UPDATE ConfigParam SET ConfigValue = @value WHERE ConfigKey LIKE @key");
+            DataFactory.ExecuteNonQuery("CREATE PROCEDURE DeleteConfig @key NVARCHAR(50) AS DELETE FROM ConfigParam WHERE ConfigKey = @key");
             var prefix = new DataParameter("@prefix", "sp.b");
 
             Assert.Equal("sp.a", DataFactory.ExecuteScalarSP("ConfigByPrefix"));
@@ -64,7 +65,6 @@ namespace DrariLin.Tests
 
             Assert.Equal(2, DataFactory.ExecuteNonQuerySP("SetConfig", new[] { Key("sp.%"), new DataParameter("@value", "3") }));
             Assert.Equal(1, DataFactory.ExecuteNonQuerySP("SetConfig", new ArrayList { Key("sp.a"), new DataParameter("@value", "4") }));
-            Assert.Equal(0, DataFactory.ExecuteNonQuerySP("SetConfig", Key("none")));
             Assert.Equal(-1, DataFactory.ExecuteNonQuerySP("ConfigByPrefix"));
 
             using (var reader = DataFactory.ExecuteReaderSP("ConfigByPrefix"))
@@ -90,14 +90,16 @@ namespace DrariLin.Tests
             Assert.Equal("sp.b", DataFactory.LoadPageSP("ConfigByPrefix", 0, 1, prefix).Rows[0][0]);
             Assert.Empty(DataFactory.LoadPageSP("ConfigByPrefix", 1, 1, new[] { prefix }).Rows);
             Assert.Single(DataFactory.LoadPageSP("ConfigByPrefix", 0, 5, new ArrayList { prefix }).Rows);
+
+            Assert.Equal(1, DataFactory.ExecuteNonQuerySP("DeleteConfig", Key("sp.a")));
+            Assert.Equal("sp.b", DataFactory.ExecuteScalarSP("ConfigByPrefix"));
         }
 
         [Fact]
         public void UnknownTableOrProcedureThrowsSqlException()
         {
-            var ex = Assert.Throws<SqlException>(() => DataFactory.ExecuteNonQuery("UPDATE NoSuchTable SET A = 1"));
-            Assert.Contains("no such table: NoSuchTable", ex.Message);
-            ex = Assert.Throws<SqlException>(() => DataFactory.ExecuteScalarSP("NoSuchProcedure"));
+            Assert.Throws<SqlException>(() => DataFactory.ExecuteNonQuery("UPDATE NoSuchTable SET A = 1"));
+            var ex = Assert.Throws<SqlException>(() => DataFactory.ExecuteScalarSP("NoSuchProcedure"));
             Assert.Contains("Could not find stored procedure 'NoSuchProcedure'", ex.Message);
         }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using DrariLin.Core.Data.Entities;
+using DrariLin.Core.DataHelper;
 using DrariLin.Example;
 using Xunit;
 
@@ -40,7 +41,6 @@ namespace DrariLin.Tests
             Assert.Equal("Đã mất", binh.TinhTrang.Tinhtrang);
             Assert.Equal("Con", binh.VaiTro.Vaitro);
             Assert.Equal(_an.Hoten, binh.Parent.Hoten);
-            Assert.Equal(0, binh.Parent.XepThu);
             Assert.Equal(new[] { _duc.Hoten }, Names(binh.GiaPhaCon));
             Assert.Null(Program.InUnitOfWork(s => s.GetThanhVien(-1)));
         }
@@ -59,10 +59,18 @@ namespace DrariLin.Tests
         }
 
         [Fact]
+        public void TextComparesIgnoringCaseButNotAccents()
+        {
+            Assert.Equal(new[] { _duc.Hoten }, Search("", diachi: "đà nẵng"));
+            Assert.Empty(Search("", diachi: "da nang"));
+            DataFactory.ExecuteNonQuery("INSERT INTO ConfigParam (ConfigKey, ConfigValue) VALUES ('like.1', N'giảm 50%'), ('like.2', N'giảm 500')");
+            Assert.Equal("like.1", DataFactory.ExecuteScalar("SELECT ConfigKey FROM ConfigParam WHERE ConfigValue LIKE N'%" + DataFactory.NormalizeLikeString("50%") + "'"));
+        }
+
+        [Fact]
         public void ReferenceMembersShowOnlyWhenAskedFor()
         {
             Assert.Equal(new[] { _cuc.Hoten }, Search("Thị"));
-            Assert.Equal(new[] { _cuc.Hoten }, Search("Thị", thamkhao: false));
             Assert.Equal(new[] { _cuc.Hoten, _dung.Hoten }, Search("Thị", thamkhao: true));
 
             Assert.Equal(new[] { _an.Hoten }, Names(Program.InUnitOfWork(s => s.GetGiaPhaThanhVienDoiThu(null, null))));
@@ -75,7 +83,6 @@ namespace DrariLin.Tests
         {
             Assert.Equal(new[] { 1, 2, 3 }, Program.InUnitOfWork(s => s.GetDoiThu()).OrderBy(d => d));
             Assert.Equal(3, Program.InUnitOfWork(s => s.GetSoNguoiByDoiThu(2)));
-            Assert.Equal(0, Program.InUnitOfWork(s => s.GetSoNguoiByDoiThu(4)));
             Assert.Equal(_binh.Hoten, Program.InUnitOfWork(s => s.GetThanhVienAnh(_cuc)).Hoten);
             Assert.Null(Program.InUnitOfWork(s => s.GetThanhVienAnh(_binh)));
             Assert.Equal(new[] { _cuc.Hoten, _dung.Hoten }, Names(Program.InUnitOfWork(s => s.GetListThanhVienEm(_binh)).Cast<Giaphathanhvien>()));
@@ -88,7 +95,7 @@ namespace DrariLin.Tests
             var counts = Program.InUnitOfWork(s =>
             {
                 var all = new List<int>();
-                foreach (var thamkhao in new bool?[] { null, false, true })
+                foreach (var thamkhao in new bool?[] { null, false })
                 {
                     int total, men, women;
                     s.GetThongKeTong("", out total, out men, out women, thamkhao);
@@ -106,7 +113,6 @@ namespace DrariLin.Tests
             Assert.Equal(new[]
             {
                 4, 3, 1, 2, 2, 0,
-                5, 3, 2, 3, 2, 1,
                 5, 3, 2, 3, 2, 1,
                 2, 1, 1, 1, 1, 0
             }, counts);

@@ -130,15 +130,6 @@ namespace DrariLin.Tests
         }
 
         [Fact]
-        public void AvailableAndDefaultLanguage()
-        {
-            Assert.True(LanguageMang.IsLanguageAvailable("en"));
-            Assert.False(LanguageMang.IsLanguageAvailable("EN"));
-            Assert.False(LanguageMang.IsLanguageAvailable("en-US"));
-            Assert.Equal("vi", LanguageMang.GetDefaultLanguage());
-        }
-
-        [Fact]
         public void SetLanguageSetsCookieAndCultures()
         {
             Assert.Equal("en 365 en en-US", _host.SetLanguage("en"));

@@ -25,7 +25,7 @@ namespace DrariLin.Tests
             {
                 Assert.Equal(user.Id, s.GetUser("truong.ho", Encryption.StringToMd5Hash("mật khẩu")).Id);
                 Assert.Null(s.GetUser("truong.ho", "mật khẩu"));
-                Assert.Equal(user.PasswordHash, s.GetUserByUserName("truong.ho").PasswordHash);
+                Assert.Equal(user.PasswordHash, s.GetUserByUserName("Truong.Ho").PasswordHash);
                 Assert.Null(s.GetUserByUserName("none"));
             });
         }
@@ -103,10 +103,24 @@ namespace DrariLin.Tests
             Assert.Equal(ids(new[] { m4, m2 }), ids(Program.InUnitOfWork(s => s.GetPrivateMessage("u1", "u1", 2))));
             Assert.Equal(ids(new[] { m2 }), ids(Program.InUnitOfWork(s => s.GetPrivateMessage("u1", "u1", 1, 1))));
             Assert.Equal(ids(new[] { m1 }), ids(Program.InUnitOfWork(s => s.GetMessageForSendEmail("u1"))));
+        }
+
+        [Fact]
+        public void ChatListGivesEachSendersLatestMessageAndSavesNothing()
+        {
+            Database.Clear("ChatMessage");
+            var sent = new[] { new[] { "hoa", null }, new[] { "minh", null }, new[] { "hoa", "minh" }, new[] { "khai", "hoa" }, new[] { "minh", "hoa" } };
+            Database.Run(s =>
+            {
+                for (int i = 0; i < sent.Length; i++)
+                {
+                    s.SaveOrUpdate(new ChatMessage { FromUser = sent[i][0], ToUser = sent[i][1], Message = "m" + i, TimeStamp = new DateTime(2026, 3, 1, 10, i, 0) });
+                }
+            });
 
             var chats = Program.InUnitOfWork(s => s.GetChatList());
-            Assert.Equal(ids(new[] { m3, m4 }), ids(chats));
-            Assert.Equal(new[] { "u2", "u1" }, chats.Select(m => m.FromUser));
+            Assert.Equal(new[] { "hoa: m4", "minh: m4" }, chats.Select(m => m.FromUser + ": " + m.Message));
+            Assert.Equal(sent.Select(m => m[0]), Program.InUnitOfWork(s => s.GetAll<ChatMessage>()).OrderBy(m => m.Id).Select(m => m.FromUser));
         }
 
         [Fact]

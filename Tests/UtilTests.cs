@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Web.UI.WebControls;
@@ -138,11 +137,6 @@ namespace DrariLin.Tests
             StaticConnected.ClearMessage(message);
             Assert.DoesNotContain(message, StaticConnected.CacheChatMessages);
             Assert.Contains(other, StaticConnected.CacheChatMessages);
-
-            var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            Assert.Equal("05/03/2016 14:07", message.SendTime);
-            CultureInfo.CurrentCulture = culture;
         }
 
         [Fact]

@@ -22,6 +22,8 @@ namespace SqlServerStandIn
         private static readonly Regex ParameterDeclaration = new Regex(@"^\s*(@\w+)[^=]*?(?:=\s*(.+?))?(?:\s+OUT(?:PUT)?)?\s*$", Options);
         private static readonly Regex ParameterReference = new Regex(@"@\w+");
         private static readonly Regex Top = new Regex(@"^\s*SELECT\s+(DISTINCT\s+)?TOP\s*\(?\s*(@?\w+)\s*\)?", Options);
+        private static readonly Regex CreateOrAlterTable = new Regex(@"^\s*(?:CREATE|ALTER)\s+TABLE\b", Options);
+        private static readonly Regex TextType = new Regex(@"\bN?(?:VAR)?CHAR\b(?:\s*\(\s*\d+\s*\))?|\bN?TEXT\b", Options);
 
         /// <summary>T-SQL forms that SQLite spells otherwise, in the order they are applied.</summary>
         private static readonly KeyValuePair<Regex, string>[] Rewrites =
@@ -56,6 +58,8 @@ namespace SqlServerStandIn
         {
             SqliteFunction.RegisterFunction(typeof(ConcatFunction));
             SqliteFunction.RegisterFunction(typeof(RightFunction));
+            SqliteFunction.RegisterFunction(typeof(LikeFunction));
+            SqliteFunction.RegisterFunction(typeof(DefaultCollation));
         }
 
         public void CreateProcedureTable()
@@ -196,8 +200,12 @@ namespace SqlServerStandIn
                 {
                     value = positional[i];
                 }
-                else if (!named.TryGetValue(parameter, out value) && declaration.Groups[2].Success)
+                else if (!named.TryGetValue(parameter, out value))
                 {
+                    if (!declaration.Groups[2].Success)
+                    {
+                        throw new InvalidOperationException("Procedure or function '" + PlainName(name) + "' expects parameter '" + parameter + "', which was not supplied.");
+                    }
                     value = Evaluate(declaration.Groups[2].Value, arguments);
                 }
                 arguments[parameter] = value;
@@ -287,6 +295,10 @@ namespace SqlServerStandIn
             foreach (var rewrite in Rewrites)
             {
                 text = rewrite.Key.Replace(text, rewrite.Value);
+            }
+            if (CreateOrAlterTable.IsMatch(text))
+            {
+                text = TextType.Replace(text, "$0 COLLATE " + DefaultCollation.Name);
             }
             var top = Top.Match(text);
             if (top.Success)
@@ -388,6 +400,47 @@ namespace SqlServerStandIn
             string text = Convert.ToString(args[0], CultureInfo.InvariantCulture);
             int count = Convert.ToInt32(args[1]);
             return count >= text.Length ? text : text.Substring(text.Length - count);
+        }
+    }
+
+    /// <summary>The database's default collation, given to each text column that a table declares:
+    /// case-insensitive for every letter, accent-sensitive.</summary>
+    [SqliteFunction(Name = DefaultCollation.Name, FuncType = FunctionType.Collation)]
+    internal class DefaultCollation : SqliteFunction
+    {
+        public const string Name = "TSQL_CI_AS";
+
+        public override int Compare(string param1, string param2)
+        {
+            return string.Compare(param1, param2, CultureInfo.InvariantCulture, CompareOptions.IgnoreCase);
+        }
+    }
+
+    /// <summary>T-SQL's LIKE under that collation: % and _ as wildcards, [ ] and [^ ] as character classes,
+    /// so [%], [_] and [[] match the character itself. SQLite calls it with the pattern first.</summary>
+    [SqliteFunction(Name = "LIKE", Arguments = 2, FuncType = FunctionType.Scalar)]
+    internal class LikeFunction : SqliteFunction
+    {
+        public override object Invoke(object[] args)
+        {
+            if (args[0] is DBNull || args[1] is DBNull) return DBNull.Value;
+            string like = Convert.ToString(args[0], CultureInfo.InvariantCulture);
+            var pattern = new StringBuilder("^");
+            for (int i = 0; i < like.Length; i++)
+            {
+                int close = like[i] == '[' && i + 2 < like.Length ? like.IndexOf(']', i + 2) : -1;
+                if (like[i] == '%') pattern.Append(".*");
+                else if (like[i] == '_') pattern.Append('.');
+                else if (close < 0) pattern.Append(Regex.Escape(like[i].ToString()));
+                else
+                {
+                    string set = like.Substring(i + 1, close - i - 1);
+                    pattern.Append(set.StartsWith("^") && set.Length > 1 ? "[^" + Regex.Escape(set.Substring(1)) : "[" + Regex.Escape(set)).Append(']');
+                    i = close;
+                }
+            }
+            return Regex.IsMatch(Convert.ToString(args[1], CultureInfo.InvariantCulture), pattern.Append('$').ToString(),
+                RegexOptions.IgnoreCase | RegexOptions.CultureInvariant | RegexOptions.Singleline) ? 1 : 0;
         }
     }
 }

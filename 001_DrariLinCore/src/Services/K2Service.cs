@@ -475,8 +475,10 @@ namespace DrariLin.Core.Services
                     .Where(m => m.FromUser == uid || m.ToUser == uid)
                     .OrderBy(m => m.Id).Desc.Take(1).SingleOrDefault();
                 // The sender id is overwritten with the grouped id, so a row found through ToUser
-                // still reports that user as its sender. When no message matches, x is null and
-                // this line throws.
+                // still reports that user as its sender. The message leaves the session first, so the
+                // overwrite stays in the returned list and is never saved. When no message matches,
+                // x is null and Evict throws.
+                _k2Repository.CurrentSession().Evict(x);
                 x.FromUser = uid;
                 rls.Add(x);
             }
