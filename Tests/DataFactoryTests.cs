@@ -1,4 +1,6 @@
+using System;
 using System.Collections;
+using System.Configuration;
 using System.Data.SqlClient;
 using DrariLin.Core.DataHelper;
 using Xunit;
@@ -17,6 +19,29 @@ namespace DrariLin.Tests
         private static DataParameter Key(string key)
         {
             return new DataParameter("@key", key);
+        }
+
+        private static Guid PooledConnectionId()
+        {
+            using (var connection = new SqlConnection(ConfigurationManager.ConnectionStrings["K2ConnectString"].ConnectionString))
+            {
+                connection.Open();
+                return connection.ClientConnectionId;
+            }
+        }
+
+        /// <summary>Runs the call and asserts that it gave its connection back to the pool, which hands it out again.</summary>
+        private static T Released<T>(Func<T> call)
+        {
+            Guid id = PooledConnectionId();
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                Assert.Equal(id, PooledConnectionId());
+            }
         }
 
         [Fact]
@@ -81,15 +106,15 @@ namespace DrariLin.Tests
                 reader.Close();
             }
 
-            Assert.Equal(2, DataFactory.SelectTableSP("ConfigByPrefix").Rows.Count);
-            Assert.Single(DataFactory.SelectTableSP("ConfigByPrefix", prefix).Rows);
-            Assert.Single(DataFactory.SelectTableSP("ConfigByPrefix", new[] { prefix }).Rows);
-            Assert.Single(DataFactory.SelectTableSP("ConfigByPrefix", new ArrayList { prefix }).Rows);
+            Assert.Equal(2, Released(() => DataFactory.SelectTableSP("ConfigByPrefix")).Rows.Count);
+            Assert.Single(Released(() => DataFactory.SelectTableSP("ConfigByPrefix", prefix)).Rows);
+            Assert.Single(Released(() => DataFactory.SelectTableSP("ConfigByPrefix", new[] { prefix })).Rows);
+            Assert.Single(Released(() => DataFactory.SelectTableSP("ConfigByPrefix", new ArrayList { prefix })).Rows);
 
-            Assert.Equal("sp.b", DataFactory.LoadPageSP("ConfigByPrefix", 1, 1).Rows[0][0]);
-            Assert.Equal("sp.b", DataFactory.LoadPageSP("ConfigByPrefix", 0, 1, prefix).Rows[0][0]);
-            Assert.Empty(DataFactory.LoadPageSP("ConfigByPrefix", 1, 1, new[] { prefix }).Rows);
-            Assert.Single(DataFactory.LoadPageSP("ConfigByPrefix", 0, 5, new ArrayList { prefix }).Rows);
+            Assert.Equal("sp.b", Released(() => DataFactory.LoadPageSP("ConfigByPrefix", 1, 1)).Rows[0][0]);
+            Assert.Equal("sp.b", Released(() => DataFactory.LoadPageSP("ConfigByPrefix", 0, 1, prefix)).Rows[0][0]);
+            Assert.Empty(Released(() => DataFactory.LoadPageSP("ConfigByPrefix", 1, 1, new[] { prefix })).Rows);
+            Assert.Single(Released(() => DataFactory.LoadPageSP("ConfigByPrefix", 0, 5, new ArrayList { prefix })).Rows);
 
             Assert.Equal(1, DataFactory.ExecuteNonQuerySP("DeleteConfig", Key("sp.a")));
             Assert.Equal("sp.b", DataFactory.ExecuteScalarSP("ConfigByPrefix"));
@@ -98,8 +123,8 @@ namespace DrariLin.Tests
         [Fact]
         public void UnknownTableOrProcedureThrowsSqlException()
         {
-            Assert.Throws<SqlException>(() => DataFactory.ExecuteNonQuery("UPDATE NoSuchTable SET A = 1"));
-            var ex = Assert.Throws<SqlException>(() => DataFactory.ExecuteScalarSP("NoSuchProcedure"));
+            Assert.Throws<SqlException>(() => Released(() => DataFactory.ExecuteNonQuery("UPDATE NoSuchTable SET A = 1")));
+            var ex = Assert.Throws<SqlException>(() => Released(() => DataFactory.ExecuteScalarSP("NoSuchProcedure")));
             Assert.Contains("Could not find stored procedure 'NoSuchProcedure'", ex.Message);
         }
 

@@ -92,6 +92,8 @@ namespace DrariLin.Tests
         [Fact]
         public void TotalsFollowTheReferenceFlagAndGeneration()
         {
+            // A member whose flag is unset counts as no reference member, as in the lists.
+            DataFactory.ExecuteNonQuery("UPDATE GiaPhaThanhVien SET ThanhVienThamKhao = NULL WHERE Id = @id", new DataParameter("@id", _cuc.Id));
             var counts = Program.InUnitOfWork(s =>
             {
                 var all = new List<int>();
@@ -110,10 +112,11 @@ namespace DrariLin.Tests
                 all.AddRange(new[] { t, m, w });
                 return all;
             });
+            DataFactory.ExecuteNonQuery("UPDATE GiaPhaThanhVien SET ThanhVienThamKhao = 0 WHERE Id = @id", new DataParameter("@id", _cuc.Id));
             Assert.Equal(new[]
             {
                 4, 3, 1, 2, 2, 0,
-                5, 3, 2, 3, 2, 1,
+                4, 3, 1, 2, 2, 0,
                 2, 1, 1, 1, 1, 0
             }, counts);
         }

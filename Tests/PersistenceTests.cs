@@ -118,6 +118,9 @@ namespace DrariLin.Tests
                 Assert.Equal(4, ((NhK2Repository)repository).GetAllPerson().Count);
                 repository.ExecuteNonQuery("UPDATE People SET Notes = 'done' WHERE CityId > 2");
                 Assert.Equal("P3,P4", names(repository.GetObjectByProperty(typeof(Person), "Notes", "done")));
+                int first = ((Person)repository.GetObjectByDescription(typeof(Person), "Name", "P1")).Id;
+                ((Person)repository.GetObjectById(typeof(Person), first)).Notes = "changed";
+                Assert.Equal("P1", names(repository.GetObjectByProperty(typeof(Person), "Notes", "changed")));
             });
             Assert.Equal(2, DataFactory.ExecuteScalar("SELECT COUNT(*) FROM People WHERE Notes = 'done'"));
         }

@@ -35,18 +35,27 @@ namespace DrariLin.Data.Repositories
                 if (id > 0)
                 {
                     var session = Session;
-                    // This changes the shared session, so later queries in the same unit of work
-                    // no longer flush pending changes before running.
+                    // The shared session gets its flush mode back, so later queries in the same
+                    // unit of work still flush pending changes before running.
+                    var flushMode = session.FlushMode;
                     session.FlushMode = FlushMode.Commit;
-                    // Load may return a proxy without reading the database, so a missing row can
-                    // surface only when the proxy is first used.
-                    return session.Load(type, id);
+                    try
+                    {
+                        // Load may return a proxy without reading the database, so a missing row
+                        // can surface only when the proxy is first used.
+                        return session.Load(type, id);
+                    }
+                    finally
+                    {
+                        session.FlushMode = flushMode;
+                    }
                 }
 
                 return null;
             }
-            catch
+            catch (Exception ex)
             {
+                _logger.Error(ex.Message, ex);
                 return null;
             }
         }

@@ -147,9 +147,11 @@ namespace DrariLin.Core.DataHelper
             }
             catch (Exception ex)
             {
-                // Logs and rethrows the same exception object, so callers still receive the
-                // failure after it is recorded.
+                // Logs, closes the opened connection and rethrows the same exception object, so
+                // callers still receive the failure after it is recorded.
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
                 throw ex;
             }
 
@@ -236,6 +238,8 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
                 throw ex;
             }
 
@@ -251,6 +255,7 @@ namespace DrariLin.Core.DataHelper
         {
             SqlConnection destination_connection = null;
             OracleConnection destination_connection2 = null;
+            OleDbConnection oledb = null;
             int count = 0;
 
             try
@@ -284,7 +289,7 @@ namespace DrariLin.Core.DataHelper
                     // The OLE DB command text is sent unchanged, with no "@" rewriting.
                     case "ace":
 
-                        OleDbConnection oledb = new OleDbConnection(ConnectionString);
+                        oledb = new OleDbConnection(ConnectionString);
                         oledb.Open();
                         OleDbCommand cmd = oledb.CreateCommand();
                         cmd.CommandText = strSQL;
@@ -296,6 +301,9 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
+                oledb?.Close();
                 throw ex;
             }
 
@@ -378,6 +386,8 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
                 throw ex;
             }
 
@@ -424,6 +434,8 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
                 throw ex;
             }
 
@@ -490,6 +502,8 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
                 throw ex;
             }
 
@@ -550,6 +564,8 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
                 throw ex;
             }
 
@@ -618,6 +634,8 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
                 throw ex;
             }
 
@@ -655,6 +673,7 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -693,6 +712,7 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -735,6 +755,7 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -776,6 +797,7 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -812,6 +834,7 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -850,6 +873,7 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -890,6 +914,7 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -929,6 +954,7 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -963,6 +989,7 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -1001,6 +1028,7 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -1042,6 +1070,7 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -1083,6 +1112,7 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -1152,6 +1182,8 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
                 throw ex;
             }
 
@@ -1221,6 +1253,8 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
                 throw ex;
             }
 
@@ -1269,6 +1303,8 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
                 throw ex;
             }
 
@@ -1329,6 +1365,8 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
                 throw ex;
             }
 
@@ -1367,10 +1405,12 @@ namespace DrariLin.Core.DataHelper
                 // Paging is applied to the procedure's first result set only. The procedure itself
                 // still returns every row.
                 destination_sqlda.Fill(my_DataSet, startRecord, page_size, "PAGETABLE");
+                destination_connection.Close();
             }
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -1403,10 +1443,12 @@ namespace DrariLin.Core.DataHelper
                 });
 
                 destination_sqlda.Fill(my_DataSet, startRecord, page_size, "PAGETABLE");
+                destination_connection.Close();
             }
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -1445,10 +1487,12 @@ namespace DrariLin.Core.DataHelper
 
                 SqlDataAdapter sqlda = new SqlDataAdapter(destination_command);
                 sqlda.Fill(my_DataSet, startRecord, page_size, "PAGETABLE");
+                destination_connection.Close();
             }
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
             return my_DataSet.Tables[0];
@@ -1487,10 +1531,12 @@ namespace DrariLin.Core.DataHelper
 
                 SqlDataAdapter sqlda = new SqlDataAdapter(destination_command);
                 sqlda.Fill(my_DataSet, startRecord, page_size, "PAGETABLE");
+                destination_connection.Close();
             }
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
             return my_DataSet.Tables[0];
@@ -1573,6 +1619,8 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
                 throw ex;
             }
 
@@ -1587,6 +1635,7 @@ namespace DrariLin.Core.DataHelper
         {
             SqlConnection destination_connection = null;
             OracleConnection destination_connection2 = null;
+            OleDbConnection oledbcon = null;
             DataTable my_dt = new DataTable();
 
             try
@@ -1620,7 +1669,7 @@ namespace DrariLin.Core.DataHelper
                     // The OLE DB text is passed through unchanged.
                     case "ace":
 
-                        OleDbConnection oledbcon = new OleDbConnection(ConnectionString);
+                        oledbcon = new OleDbConnection(ConnectionString);
                         oledbcon.Open();
                         OleDbCommand cmd = oledbcon.CreateCommand();
                         cmd.CommandText = strSQL;
@@ -1634,6 +1683,9 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
+                oledbcon?.Close();
                 throw ex;
             }
 
@@ -1703,6 +1755,8 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
                 throw ex;
             }
 
@@ -1764,6 +1818,8 @@ namespace DrariLin.Core.DataHelper
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
+                destination_connection2?.Close();
                 throw ex;
             }
 
@@ -1794,10 +1850,12 @@ namespace DrariLin.Core.DataHelper
                 });
 
                 destination_sqlda.Fill(my_dt);
+                destination_connection.Close();
             }
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -1834,11 +1892,13 @@ namespace DrariLin.Core.DataHelper
 
                 SqlDataAdapter destination_sqlda = new SqlDataAdapter(destination_command);
                 destination_sqlda.Fill(my_dt);
+                destination_connection.Close();
 
             }
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -1877,10 +1937,12 @@ namespace DrariLin.Core.DataHelper
 
                 SqlDataAdapter sqlda = new SqlDataAdapter(destination_command);
                 sqlda.Fill(my_dt);
+                destination_connection.Close();
             }
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 
@@ -1915,10 +1977,12 @@ namespace DrariLin.Core.DataHelper
                 });
 
                 destination_sqlda.Fill(my_dt);
+                destination_connection.Close();
             }
             catch (Exception ex)
             {
                 Logger.Error(ex.Message, ex);
+                destination_connection?.Close();
                 throw ex;
             }
 

@@ -188,12 +188,13 @@ namespace DrariLin.Core.DataHelper
                     intRows = ((SqlCommand)cmd).ExecuteNonQuery();
                     break;
 
-                // The NText flag is ignored for Oracle, and unlike the select and paging methods,
-                // this path does not rewrite "@" to ":" in the SQL or the parameter name.
+                // The NText flag is ignored for Oracle. As in the select and paging methods, "@"
+                // becomes ":" in the SQL and in the caller's parameter name.
                 case "ora":
                     ((OracleCommand)cmd).Parameters.Clear();
                     ((OracleCommand)cmd).CommandType = CommandType.Text;
-                    ((OracleCommand)cmd).CommandText = strSQL;
+                    ((OracleCommand)cmd).CommandText = strSQL.Replace("@", ":");
+                    param.ParameterName = param.ParameterName.Replace("@", ":");
                     ((OracleCommand)cmd).Parameters.Add(new OracleParameter(param.ParameterName, param.Value));
                     intRows = ((OracleCommand)cmd).ExecuteNonQuery();
                     break;
@@ -240,10 +241,13 @@ namespace DrariLin.Core.DataHelper
                 case "ora":
                     ((OracleCommand)cmd).Parameters.Clear();
                     ((OracleCommand)cmd).CommandType = CommandType.Text;
-                    ((OracleCommand)cmd).CommandText = strSQL;
+                    ((OracleCommand)cmd).CommandText = strSQL.Replace("@", ":");
 
                     for (Int32 i = 0; i < param.Length; i++)
+                    {
+                        param[i].ParameterName = param[i].ParameterName.Replace("@", ":");
                         ((OracleCommand)cmd).Parameters.Add(new OracleParameter(param[i].ParameterName, param[i].Value));
+                    }
 
                     intRows = ((OracleCommand)cmd).ExecuteNonQuery();
                     break;
@@ -291,10 +295,13 @@ namespace DrariLin.Core.DataHelper
                 case "ora":
                     ((OracleCommand)cmd).Parameters.Clear();
                     ((OracleCommand)cmd).CommandType = CommandType.Text;
-                    ((OracleCommand)cmd).CommandText = strSQL;
+                    ((OracleCommand)cmd).CommandText = strSQL.Replace("@", ":");
 
                     foreach (DataParameter dataParameterObj in param)
+                    {
+                        dataParameterObj.ParameterName = dataParameterObj.ParameterName.Replace("@", ":");
                         ((OracleCommand)cmd).Parameters.Add(new OracleParameter(dataParameterObj.ParameterName, dataParameterObj.Value));
+                    }
 
                     intRows = ((OracleCommand)cmd).ExecuteNonQuery();
                     break;

@@ -267,14 +267,11 @@ namespace DrariLin.Core.Services
             // Id > 0 stands in as an always-true base criterion so later filters can be ANDed onto
             // it.
             ICriterion rest = Restrictions.Gt("Id", 0);
-            // Reference members are left out only when thamkhao is null. Any value, including
-            // false, counts them. Note that the list methods above treat false differently from
-            // this.
-            if (!thamkhao.HasValue)
+            // Reference members are left out when thamkhao is null or false, as in the list methods
+            // above; a null flag counts as no reference member.
+            if (!thamkhao.HasValue || !thamkhao.Value)
             {
-                // Not(Eq(true)) is used here. In SQL, a NULL column fails both Eq and Not(Eq), so
-                // rows with a null flag may drop out of the count.
-                rest = Restrictions.And(rest, Restrictions.Not(Restrictions.Eq("ThanhVienThamKhao", true)));
+                rest = Restrictions.And(rest, Restrictions.Or(Restrictions.Eq("ThanhVienThamKhao", false), Restrictions.IsNull("ThanhVienThamKhao")));
             }
             if (!string.IsNullOrWhiteSpace(doithu))
             {
@@ -283,9 +280,9 @@ namespace DrariLin.Core.Services
             slt = _k2Repository.CountObjectByCriterion(typeof(Giaphathanhvien), rest);
 
             ICriterion rest1 = Restrictions.Eq("GioiTinh.Id", 1);
-            if (!thamkhao.HasValue)
+            if (!thamkhao.HasValue || !thamkhao.Value)
             {
-                rest1 = Restrictions.And(rest1, Restrictions.Not(Restrictions.Eq("ThanhVienThamKhao", true)));
+                rest1 = Restrictions.And(rest1, Restrictions.Or(Restrictions.Eq("ThanhVienThamKhao", false), Restrictions.IsNull("ThanhVienThamKhao")));
             }
             if (!string.IsNullOrWhiteSpace(doithu))
             {
@@ -294,9 +291,9 @@ namespace DrariLin.Core.Services
             slnam = _k2Repository.CountObjectByCriterion(typeof(Giaphathanhvien), rest1);
 
             ICriterion rest2 = Restrictions.Eq("GioiTinh.Id", 2);
-            if (!thamkhao.HasValue)
+            if (!thamkhao.HasValue || !thamkhao.Value)
             {
-                rest2 = Restrictions.And(rest2, Restrictions.Not(Restrictions.Eq("ThanhVienThamKhao", true)));
+                rest2 = Restrictions.And(rest2, Restrictions.Or(Restrictions.Eq("ThanhVienThamKhao", false), Restrictions.IsNull("ThanhVienThamKhao")));
             }
             if (!string.IsNullOrWhiteSpace(doithu))
             {
@@ -307,7 +304,7 @@ namespace DrariLin.Core.Services
 
         /// <summary>
         /// Same counts as GetThongKeTong, but only for TinhTrang.Id 2. The total and the gender
-        /// counts leave out reference members only when thamkhao is null.
+        /// counts leave out reference members when thamkhao is null or false.
         /// </summary>
         [UnitOfWork]
         public void GetThongKeTongMat(string doithu, out int slt, out int slnam, out int slnu, bool? thamkhao)
@@ -318,9 +315,9 @@ namespace DrariLin.Core.Services
                 dt = Convert.ToInt32(doithu);
             }
             ICriterion rest = Restrictions.Eq("TinhTrang.Id", 2);
-            if (!thamkhao.HasValue)
+            if (!thamkhao.HasValue || !thamkhao.Value)
             {
-                rest = Restrictions.And(rest, Restrictions.Not(Restrictions.Eq("ThanhVienThamKhao", true)));
+                rest = Restrictions.And(rest, Restrictions.Or(Restrictions.Eq("ThanhVienThamKhao", false), Restrictions.IsNull("ThanhVienThamKhao")));
             }
             if (!string.IsNullOrWhiteSpace(doithu))
             {
@@ -330,9 +327,9 @@ namespace DrariLin.Core.Services
 
             ICriterion rest1 = Restrictions.Eq("GioiTinh.Id", 1);
             rest1 = Restrictions.And(rest1, Restrictions.Eq("TinhTrang.Id", 2));
-            if (!thamkhao.HasValue)
+            if (!thamkhao.HasValue || !thamkhao.Value)
             {
-                rest1 = Restrictions.And(rest1, Restrictions.Not(Restrictions.Eq("ThanhVienThamKhao", true)));
+                rest1 = Restrictions.And(rest1, Restrictions.Or(Restrictions.Eq("ThanhVienThamKhao", false), Restrictions.IsNull("ThanhVienThamKhao")));
             }
             if (!string.IsNullOrWhiteSpace(doithu))
             {
@@ -342,9 +339,9 @@ namespace DrariLin.Core.Services
 
             ICriterion rest2 = Restrictions.Eq("GioiTinh.Id", 2);
             rest2 = Restrictions.And(rest2, Restrictions.Eq("TinhTrang.Id", 2));
-            if (!thamkhao.HasValue)
+            if (!thamkhao.HasValue || !thamkhao.Value)
             {
-                rest2 = Restrictions.And(rest2, Restrictions.Not(Restrictions.Eq("ThanhVienThamKhao", true)));
+                rest2 = Restrictions.And(rest2, Restrictions.Or(Restrictions.Eq("ThanhVienThamKhao", false), Restrictions.IsNull("ThanhVienThamKhao")));
             }
             if (!string.IsNullOrWhiteSpace(doithu))
             {

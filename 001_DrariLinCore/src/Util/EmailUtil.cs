@@ -88,39 +88,40 @@ namespace DrariLin.Core.Util
         }
         public static void SendEmail(string title, string displayName, string content, string[] to, string[] bcc, string[] cc)
         {
-            var client = new SmtpClient();
-           
-            var mailMessage = new MailMessage();
-            mailMessage.IsBodyHtml = true;
-            mailMessage.From = new MailAddress(System.Configuration.ConfigurationManager.AppSettings["Email"], displayName);
-
-            if (to.Any())
+            using (var client = new SmtpClient())
+            using (var mailMessage = new MailMessage())
             {
-                foreach (var email in to)
-                {
-                    mailMessage.To.Add(new MailAddress(email, displayName));
-                }
-            }
+                mailMessage.IsBodyHtml = true;
+                mailMessage.From = new MailAddress(System.Configuration.ConfigurationManager.AppSettings["Email"], displayName);
 
-            if (bcc.Any())
-            {
-                foreach (var email in bcc)
+                if (to.Any())
                 {
-                    mailMessage.Bcc.Add(new MailAddress(email, displayName));
+                    foreach (var email in to)
+                    {
+                        mailMessage.To.Add(new MailAddress(email));
+                    }
                 }
-            }
 
-            if (cc.Any())
-            {
-                foreach (var email in cc)
+                if (bcc.Any())
                 {
-                    mailMessage.CC.Add(new MailAddress(email, displayName));
+                    foreach (var email in bcc)
+                    {
+                        mailMessage.Bcc.Add(new MailAddress(email));
+                    }
                 }
-            }
 
-            mailMessage.Subject = title;
-            mailMessage.Body = content;
-            client.Send(mailMessage);
+                if (cc.Any())
+                {
+                    foreach (var email in cc)
+                    {
+                        mailMessage.CC.Add(new MailAddress(email));
+                    }
+                }
+
+                mailMessage.Subject = title;
+                mailMessage.Body = content;
+                client.Send(mailMessage);
+            }
         }
     }
 }
