@@ -107,12 +107,12 @@ namespace DrariLin.Core.DataHelper
                         else
                         {
                             //大於7800就不能加入，會出現字串或二進位類型不一致
-                            SqlParameter obj = new SqlParameter();
-                            obj.ParameterName = param.ParameterName;
-                            obj.SqlDbType = SqlDbType.NText;
-                            obj.Size = len_ntext;
-                            obj.Value = param.Value.ToString();
-                            destination_command.Parameters.Add(obj);
+                            SqlParameter ntext_param = new SqlParameter();
+                            ntext_param.ParameterName = param.ParameterName;
+                            ntext_param.SqlDbType = SqlDbType.NText;
+                            ntext_param.Size = len_ntext;
+                            ntext_param.Value = param.Value.ToString();
+                            destination_command.Parameters.Add(ntext_param);
                         }
 
                         count = destination_command.ExecuteNonQuery();
@@ -187,23 +187,21 @@ namespace DrariLin.Core.DataHelper
 
                         for (int i = 0; i < param.Count; i++)
                         {
-                            DataParameter obj1 = (DataParameter)param[i];
+                            DataParameter data_param = (DataParameter)param[i];
 
-                            if (!obj1.NText)
+                            if (!data_param.NText)
                             {
-                                destination_command.Parameters.Add(new SqlParameter(obj1.ParameterName, obj1.Value));
+                                destination_command.Parameters.Add(new SqlParameter(data_param.ParameterName, data_param.Value));
                             }
                             else
                             {
                                 //大於7800就不能加入，會出現字串或二進位類型不一致
-                                SqlParameter obj2 = new SqlParameter();
-                                obj2.ParameterName = obj1.ParameterName;
-                                obj2.SqlDbType = SqlDbType.NText;
-                                obj2.Size = len_ntext;
-                                // Casts param[i] again instead of using obj1; both refer to the
-                                // same element.
-                                obj2.Value = ((DataParameter)param[i]).Value.ToString();
-                                destination_command.Parameters.Add(obj2);
+                                SqlParameter ntext_param = new SqlParameter();
+                                ntext_param.ParameterName = data_param.ParameterName;
+                                ntext_param.SqlDbType = SqlDbType.NText;
+                                ntext_param.Size = len_ntext;
+                                ntext_param.Value = data_param.Value.ToString();
+                                destination_command.Parameters.Add(ntext_param);
                             }
                         }
 
@@ -346,12 +344,12 @@ namespace DrariLin.Core.DataHelper
                             else
                             {
                                 //大於7800就不能加入，會出現字串或二進位類型不一致
-                                SqlParameter obj = new SqlParameter();
-                                obj.ParameterName = param[i].ParameterName;
-                                obj.SqlDbType = SqlDbType.NText;
-                                obj.Size = len_ntext;
-                                obj.Value = param[i].Value.ToString();
-                                destination_command.Parameters.Add(obj);
+                                SqlParameter ntext_param = new SqlParameter();
+                                ntext_param.ParameterName = param[i].ParameterName;
+                                ntext_param.SqlDbType = SqlDbType.NText;
+                                ntext_param.Size = len_ntext;
+                                ntext_param.Value = param[i].Value.ToString();
+                                destination_command.Parameters.Add(ntext_param);
                             }
                         }
 
@@ -1153,8 +1151,8 @@ namespace DrariLin.Core.DataHelper
                             destination_command.Parameters.Add(new SqlParameter(param[i].ParameterName, param[i].Value));
                         }
 
-                        SqlDataAdapter sqlDataAdapter_1 = new SqlDataAdapter(destination_command);
-                        sqlDataAdapter_1.Fill(my_DataSet, startRecord, page_size, "result");
+                        SqlDataAdapter sqlda = new SqlDataAdapter(destination_command);
+                        sqlda.Fill(my_DataSet, startRecord, page_size, "result");
 
                         destination_connection.Close();
                         break;
@@ -1226,8 +1224,8 @@ namespace DrariLin.Core.DataHelper
                             destination_command.Parameters.Add(new SqlParameter(data_param.ParameterName, data_param.Value));
                         }
 
-                        SqlDataAdapter sqlDataAdapter_1 = new SqlDataAdapter(destination_command);
-                        sqlDataAdapter_1.Fill(my_DataSet, startRecord, page_size, "result");
+                        SqlDataAdapter sqlda = new SqlDataAdapter(destination_command);
+                        sqlda.Fill(my_DataSet, startRecord, page_size, "result");
 
                         destination_connection.Close();
                         break;
@@ -1283,8 +1281,8 @@ namespace DrariLin.Core.DataHelper
                         destination_connection = new SqlConnection(ConnectionString);
                         destination_connection.Open();
 
-                        SqlDataAdapter sqlDataAdapter_1 = new SqlDataAdapter(new SqlCommand(strSQL, destination_connection));
-                        sqlDataAdapter_1.Fill(my_DataSet, startRecord, page_size, "result");
+                        SqlDataAdapter sqlda = new SqlDataAdapter(new SqlCommand(strSQL, destination_connection));
+                        sqlda.Fill(my_DataSet, startRecord, page_size, "result");
 
                         destination_connection.Close();
                         break;

@@ -175,12 +175,12 @@ namespace DrariLin.Core.DataHelper
                     // a string; a null Value throws here instead of being sent as a database null.
                     if (param.NText)
                     {
-                        SqlParameter dataParameter = new SqlParameter();
-                        dataParameter.ParameterName = param.ParameterName;
-                        dataParameter.SqlDbType = SqlDbType.NText;
-                        dataParameter.Size = DataFactory.LengNText;
-                        dataParameter.Value = param.Value.ToString();
-                        ((SqlCommand)cmd).Parameters.Add(dataParameter);
+                        SqlParameter sqlParameter = new SqlParameter();
+                        sqlParameter.ParameterName = param.ParameterName;
+                        sqlParameter.SqlDbType = SqlDbType.NText;
+                        sqlParameter.Size = DataFactory.LengNText;
+                        sqlParameter.Value = param.Value.ToString();
+                        ((SqlCommand)cmd).Parameters.Add(sqlParameter);
                     }
                     else
                         ((SqlCommand)cmd).Parameters.Add(new SqlParameter(param.ParameterName, param.Value));
@@ -227,12 +227,12 @@ namespace DrariLin.Core.DataHelper
                             continue;
                         }
 
-                        SqlParameter dataParameter = new SqlParameter();
-                        dataParameter.ParameterName = param[i].ParameterName;
-                        dataParameter.SqlDbType = SqlDbType.NText;
-                        dataParameter.Size = DataFactory.LengNText;
-                        dataParameter.Value = param[i].Value.ToString();
-                        ((SqlCommand)cmd).Parameters.Add(dataParameter);
+                        SqlParameter sqlParameter = new SqlParameter();
+                        sqlParameter.ParameterName = param[i].ParameterName;
+                        sqlParameter.SqlDbType = SqlDbType.NText;
+                        sqlParameter.Size = DataFactory.LengNText;
+                        sqlParameter.Value = param[i].Value.ToString();
+                        ((SqlCommand)cmd).Parameters.Add(sqlParameter);
                     }
 
                     intRows = ((SqlCommand)cmd).ExecuteNonQuery();
@@ -273,20 +273,20 @@ namespace DrariLin.Core.DataHelper
 
                     // Each element is cast to DataParameter, so an ArrayList holding any other
                     // type throws InvalidCastException.
-                    foreach (DataParameter dataParameterObj in param)
+                    foreach (DataParameter dataParameter in param)
                     {
-                        if (!dataParameterObj.NText)
+                        if (!dataParameter.NText)
                         {
-                            ((SqlCommand)cmd).Parameters.Add(new SqlParameter(dataParameterObj.ParameterName, dataParameterObj.Value));
+                            ((SqlCommand)cmd).Parameters.Add(new SqlParameter(dataParameter.ParameterName, dataParameter.Value));
                             continue;
                         }
 
-                        SqlParameter dataParameter = new SqlParameter();
-                        dataParameter.ParameterName = dataParameterObj.ParameterName;
-                        dataParameter.SqlDbType = SqlDbType.NText;
-                        dataParameter.Size = DataFactory.LengNText;
-                        dataParameter.Value = dataParameterObj.Value.ToString();
-                        ((SqlCommand)cmd).Parameters.Add(dataParameter);
+                        SqlParameter sqlParameter = new SqlParameter();
+                        sqlParameter.ParameterName = dataParameter.ParameterName;
+                        sqlParameter.SqlDbType = SqlDbType.NText;
+                        sqlParameter.Size = DataFactory.LengNText;
+                        sqlParameter.Value = dataParameter.Value.ToString();
+                        ((SqlCommand)cmd).Parameters.Add(sqlParameter);
                     }
 
                     intRows = ((SqlCommand)cmd).ExecuteNonQuery();
@@ -297,10 +297,10 @@ namespace DrariLin.Core.DataHelper
                     ((OracleCommand)cmd).CommandType = CommandType.Text;
                     ((OracleCommand)cmd).CommandText = strSQL.Replace("@", ":");
 
-                    foreach (DataParameter dataParameterObj in param)
+                    foreach (DataParameter dataParameter in param)
                     {
-                        dataParameterObj.ParameterName = dataParameterObj.ParameterName.Replace("@", ":");
-                        ((OracleCommand)cmd).Parameters.Add(new OracleParameter(dataParameterObj.ParameterName, dataParameterObj.Value));
+                        dataParameter.ParameterName = dataParameter.ParameterName.Replace("@", ":");
+                        ((OracleCommand)cmd).Parameters.Add(new OracleParameter(dataParameter.ParameterName, dataParameter.Value));
                     }
 
                     intRows = ((OracleCommand)cmd).ExecuteNonQuery();

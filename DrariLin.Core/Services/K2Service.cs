@@ -460,11 +460,11 @@ namespace DrariLin.Core.Services
                          group x by x into g
                          select g.First();
 
-            List<string> cl = query1.ToList();
+            List<string> senders = query1.ToList();
 
-            List<ChatMessage> rls = new List<ChatMessage>();
+            List<ChatMessage> chatList = new List<ChatMessage>();
 
-            foreach (string uid in cl)
+            foreach (string uid in senders)
             {
                 // This runs one query per distinct sender, so the number of round trips grows with
                 // the number of users who have sent a broadcast message.
@@ -477,12 +477,12 @@ namespace DrariLin.Core.Services
                 // x is null and Evict throws.
                 _k2Repository.CurrentSession().Evict(x);
                 x.FromUser = uid;
-                rls.Add(x);
+                chatList.Add(x);
             }
 
             // The newest conversations come first, ordered by the timestamp of each sender's
             // latest message and not by Id.
-            return rls.OrderByDescending(x => x.TimeStamp).ToList();
+            return chatList.OrderByDescending(x => x.TimeStamp).ToList();
         }
 
         [UnitOfWork]
@@ -490,13 +490,13 @@ namespace DrariLin.Core.Services
         {
             // Upsert by ConfigKey: an existing row is updated in place, so the incoming object's
             // Id is ignored. SingleOrDefault throws if the key appears more than once.
-            var a = _k2Repository.CurrentSession().QueryOver<ConfigParam>()
+            var existing = _k2Repository.CurrentSession().QueryOver<ConfigParam>()
                 .Where(m => m.ConfigKey == config.ConfigKey).SingleOrDefault();
-            if (a != null)
+            if (existing != null)
             {
-                a.ConfigValue = config.ConfigValue;
-                a.ConfigKey = config.ConfigKey;
-                _k2Repository.SaveOrUpdateObject(a);
+                existing.ConfigValue = config.ConfigValue;
+                existing.ConfigKey = config.ConfigKey;
+                _k2Repository.SaveOrUpdateObject(existing);
             }
             else
             {

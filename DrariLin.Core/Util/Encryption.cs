@@ -9,9 +9,9 @@ namespace DrariLin.Core.Util
         private Encryption() { }
 
         public static string StringToMd5Hash(string inputString) { 
-            MD5CryptoServiceProvider x = new MD5CryptoServiceProvider();
+            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
             byte[] bs = Encoding.ASCII.GetBytes(inputString);
-            bs = x.ComputeHash(bs);
+            bs = md5.ComputeHash(bs);
             StringBuilder s = new StringBuilder();
             for(int i =0; i< bs.Length;i++){
                 s.AppendFormat("{0:x2}", bs[i]);
