@@ -75,16 +75,12 @@ namespace DrariLin.Data.Repositories
                 return GetObjectById(type, id);
             }
 
-            var session = Session;
-
-            return
-                session.Get(type, id);
+            return Session.Get(type, id);
         }
 
         public object GetObjectByDescription(Type type, string propertyName, string description)
         {
-            var session = Session;
-            var criteria = session.CreateCriteria(type);
+            var criteria = Session.CreateCriteria(type);
 
             criteria.Add(Restrictions.Eq(propertyName, description));
 
@@ -94,8 +90,7 @@ namespace DrariLin.Data.Repositories
 
         public IList GetObjectByProperty(Type type, string propertyName, object value)
         {
-            var session = Session;
-            var criteria = session.CreateCriteria(type);
+            var criteria = Session.CreateCriteria(type);
 
             criteria.Add(Restrictions.Eq(propertyName, value));
 
@@ -117,8 +112,7 @@ namespace DrariLin.Data.Repositories
         {
             try
             {
-                var session = Session;
-                var criteria = session.CreateCriteria(typeof(T));
+                var criteria = Session.CreateCriteria(typeof(T));
 
                 if (sortProperties != null)
                 {
@@ -144,8 +138,7 @@ namespace DrariLin.Data.Repositories
         /// </summary>
         public IList GetAll(Type type, params string[] sortProperties)
         {
-            var session = Session;
-            var criteria = session.CreateCriteria(type);
+            var criteria = Session.CreateCriteria(type);
 
             if (sortProperties != null)
             {
@@ -160,38 +153,27 @@ namespace DrariLin.Data.Repositories
 
         public IList<Person> GetAllPerson()
         {
-            var session = Session;
-            var queryOver = session.QueryOver<Person>();
-
-            return queryOver.List();
+            return Session.QueryOver<Person>().List();
         }
 
         public virtual void SaveOrUpdateObject(object obj)
         {
-            var session = Session;
-
-            session.SaveOrUpdate(obj);
+            Session.SaveOrUpdate(obj);
         }
 
         public virtual void SaveObject(object obj)
         {
-            var session = Session;
-
-            session.Save(obj);
+            Session.Save(obj);
         }
 
         public virtual void UpdateObject(object obj)
         {
-            var session = Session;
-
-            session.Update(obj);
+            Session.Update(obj);
         }
 
         public virtual void DeleteObject(object obj)
         {
-            var session = Session;
-
-            session.Delete(obj);
+            Session.Delete(obj);
         }
 
         /// <summary>
@@ -199,16 +181,13 @@ namespace DrariLin.Data.Repositories
         /// </summary>
         public void MarkForDeletion(object obj)
         {
-            var session = Session;
-
-            session.Delete(obj);
+            Session.Delete(obj);
         }
 
         public int Count(Type type)
         {
-            var session = Session;
             var criteria =
-                session.CreateCriteria(type).SetProjection(Projections.RowCount());
+                Session.CreateCriteria(type).SetProjection(Projections.RowCount());
             // A row-count projection yields exactly one row; Convert copes with whichever numeric
             // type it comes back as.
             return Convert.ToInt32(criteria.List()[0]);
@@ -218,8 +197,7 @@ namespace DrariLin.Data.Repositories
         {
             try
             {
-                var session = Session;
-                var criteria = session.CreateCriteria(objectType);
+                var criteria = Session.CreateCriteria(objectType);
                 if (criterion != null)
                 {
                     criteria.Add(criterion);
@@ -235,9 +213,9 @@ namespace DrariLin.Data.Repositories
 
                 return criteria.List();
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                _logger.Error(e1.Message, e1);
+                _logger.Error(ex.Message, ex);
                 return null;
             }
         }
@@ -257,8 +235,7 @@ namespace DrariLin.Data.Repositories
                     pageIndex = 0;
                 }
 
-                var session = Session;
-                var criteria = session.CreateCriteria(objectType);
+                var criteria = Session.CreateCriteria(objectType);
                 if (criterion != null)
                 {
                     criteria.Add(criterion);
@@ -293,9 +270,9 @@ namespace DrariLin.Data.Repositories
 
                 return criteria.List();
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                _logger.Error(e1.Message, e1);
+                _logger.Error(ex.Message, ex);
                 return null;
             }
         }
@@ -304,8 +281,7 @@ namespace DrariLin.Data.Repositories
         {
             try
             {
-                var session = Session;
-                var criteria = session.CreateCriteria(objectType);
+                var criteria = Session.CreateCriteria(objectType);
                 if (criterion != null)
                 {
                     criteria.Add(criterion);
@@ -315,9 +291,9 @@ namespace DrariLin.Data.Repositories
                 // The unboxing cast needs the projection to return an Int32.
                 return (int)criteria.List()[0];
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                _logger.Error(e1.Message, e1);
+                _logger.Error(ex.Message, ex);
                 // On error this returns 0, which cannot be told apart from no matches.
                 return 0;
             }
@@ -331,8 +307,7 @@ namespace DrariLin.Data.Repositories
         public double SumObjectData(Type type, ICriterion criterion, string summedProperty)
         {
             //Create criteria with given type
-            var session = Session;
-            var criteria = session.CreateCriteria(type);
+            var criteria = Session.CreateCriteria(type);
 
             //Set summing projection
             criteria.SetProjection(Projections.Sum(summedProperty));
